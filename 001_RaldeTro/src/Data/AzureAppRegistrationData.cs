@@ -1,0 +1,12 @@
+namespace RaldeTro.Data
+{
+    /// <summary>
+    /// Basic application Informations
+    /// </summary>
+    public class AzureAppRegistrationData
+    {
+        public string Tenant;
+        public string AppName;
+        public string AppPath;
+    }
+}

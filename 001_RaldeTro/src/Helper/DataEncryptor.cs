@@ -1,0 +1,167 @@
+using System;
+using System.Linq;
+using System.Text;
+#region System Namespace
+using System.Security.Cryptography;
+using System.IO;
+#endregion
+
+namespace RaldeTro.Helper
+{
+    /// <summary>
+    /// Beinhaltet statische Methoden dienend für Datenverschlüsselung
+    /// </summary>
+    static class DataEncryptor
+    {
+        /// <summary>
+        /// Méthode statique mit DataEncryptor#.. aufzurufen. Schreibt übergebenen Datenstring in BinärFile.
+        /// Datei wird überschrieben
+        /// </summary>
+        /// <param name="data"></param>
+        /// <param name="path"></param>
+        /// <returns></returns>
+        internal static int EncryptDataString(string data, string path)
+        {
+
+            // ASCII encoding turns non-ASCII characters into '?', so they do not survive a round
+            // trip.
+            byte[] Buffer = System.Text.Encoding.ASCII.GetBytes(data);
+            // OpenOrCreate does not truncate the file, so a shorter new ciphertext leaves old
+            // trailing bytes; callers must keep the returned length for decryption.
+            FileStream fs = new FileStream(path, FileMode.OpenOrCreate);
+           byte[] entropy = GetByteArray();
+            // LocalMachine scope lets any account on this computer decrypt, but no other computer
+            // can.
+            int count = EncryptDataToStream(
+                Buffer, entropy,
+                DataProtectionScope.LocalMachine,
+                fs
+            );
+            fs.Close();
+            return count;
+        }
+        /// <summary>
+        /// Methode statisch aufzurufen. Gibt entschlüsselte Datei gängiger String aus. Keyfile wird NICHT überschrieben oder sonst verändert.
+        /// </summary>
+        /// <param name="path"></param>
+        /// <returns></returns>
+        internal static string DecryptDataFromeFile(string path, int length)
+        {
+            // length must equal the count returned at encryption; passing the file length instead
+            // could include leftover bytes and make Unprotect fail.
+            FileStream fs2 = new FileStream(path, FileMode.Open);
+            byte[] decryptedData = DecryptDataFromStream(
+                GetByteArray(), DataProtectionScope.LocalMachine,
+                fs2, length
+            );
+            fs2.Close();
+            //Convert bytes to string
+            return System.Text.Encoding.ASCII.GetString(decryptedData);
+        }
+
+        /// <summary>
+        /// Create 16 bytes of random entropy.
+        /// </summary>
+        /// <returns>16 bytes of random entropy.</returns>
+        private static byte[] CreateRandomEntropy()
+        {
+            byte[] buffer = new byte[16];
+            RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider();
+            // Fill buffer with random bytes.
+            rng.GetBytes(buffer);
+            // Return the random data.
+            return buffer;
+        }
+
+        /// <summary>
+        /// Returns the fixed additional entropy used for encryption and decryption.
+        /// </summary>
+        /// <returns>The entropy bytes.</returns>
+        private static byte[] GetByteArray()
+        {
+            byte[] result;
+
+            result = System.Text.Encoding.ASCII.GetBytes("ENTROPY_PLACEHOLDER");
+
+            return result;
+        }
+
+        /// <summary>
+        /// Generates an encrypted string and writes it to a stream.
+        /// </summary>
+        /// <param name="Buffer">The value to be stored in an encrypted format.</param>
+        /// <param name="Entropy">The additional entropy used to encrypt the data
+        /// by using the Initialization Vector(IV).</param>
+        /// <param name="Scope">The DataProtectionScope </param>
+        /// <param name="S">The stream where the encrypted string will be written.</param>
+        /// <returns>Count of write byte</returns>
+        private static int EncryptDataToStream(byte[] Buffer, byte[] Entropy,
+            DataProtectionScope Scope, Stream S)
+        {
+            if (Buffer == null)
+                throw new ArgumentNullException("Buffer");
+            if (Buffer.Length <= 0)
+                throw new ArgumentException("Buffer");
+            if (Entropy == null)
+                throw new ArgumentNullException("Entropy");
+            if (Entropy.Length <= 0)
+                throw new ArgumentException("Entropy");
+            if (S == null)
+                throw new ArgumentNullException("S");
+
+            int Length = 0;
+            //Encrypt the data using the given DataProtectionScope. 
+            byte[] encryptedData = ProtectedData.Protect(Buffer, Entropy, Scope);
+            // When the stream is not writable nothing is written and 0 is returned.
+            if (S.CanWrite && encryptedData != null)
+            {
+                S.Write(encryptedData, 0, encryptedData.Length);
+                Length = encryptedData.Length;
+            }
+
+            return Length;
+
+        }
+
+        /// <summary>
+        /// Reads a encrypted string from a stream.
+        /// </summary>
+        /// <param name="Entropy">The additional entropy used to encrypt the data
+        /// by using the Initialization Vector(IV).</param>
+        /// <param name="Scope">The DataProtectionScope </param>
+        /// <param name="S">The stream where the encrypted string will be read.</param>
+        /// <returns></returns>
+        internal static byte[] DecryptDataFromStream(byte[] Entropy,
+            DataProtectionScope Scope, Stream S, int Length)
+        {
+
+
+            if (S == null)
+                throw new ArgumentNullException("S");
+            if (Length <= 0)
+                throw new ArgumentException("Length");
+
+            if (Entropy == null)
+                throw new ArgumentNullException("Entropy");
+            if (Entropy.Length <= 0)
+                throw new ArgumentException("Entropy");
+
+            byte[] decryptedData;
+            byte[] encryptedData = new byte[Length];
+            if (S.CanRead)
+            {
+                // A single Read may return fewer bytes than Length, and its return value is not
+                // checked.
+                S.Read(encryptedData, 0, Length);
+                decryptedData = ProtectedData.Unprotect(encryptedData, Entropy, Scope);
+            }
+            else
+            {
+                throw new IOException("Could not read the stream.");
+            }
+            return decryptedData;
+        }
+
+
+    }
+}
