@@ -220,7 +220,7 @@ namespace RaldeTro
                         {
                             DisplayName = appData.AppName,
                             SignInAudience = "AzureADMyOrg",
-                            PublicClient = new PublicClientApplication()
+                            PublicClient = new Microsoft.Graph.PublicClientApplication()
                             {
                                 RedirectUris = redirects
                             },

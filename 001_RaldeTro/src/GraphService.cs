@@ -74,8 +74,7 @@ namespace RaldeTro
         /// <param name="applicationFilePath"></param>
         public void InitAzureAppFromFile(string applicationFilePath)
         {
-            // The file is decrypted before parsing; the 5000 is passed through to DataEncryptor
-            // unchanged.
+            // The file is decrypted before parsing; 5000 is the most bytes that are read.
             var raw = DataEncryptor.DecryptDataFromeFile(applicationFilePath, 5000);
             _azureApplication = JsonConvert.DeserializeObject<AzureApplication>(raw);
 

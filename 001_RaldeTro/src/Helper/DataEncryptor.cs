@@ -41,14 +41,21 @@ namespace RaldeTro.Helper
             return count;
         }
         /// <summary>
+        /// Decrypts the whole file.
+        /// </summary>
+        internal static string DecryptDataFromeFile(string path)
+        {
+            return DecryptDataFromeFile(path, (int)new FileInfo(path).Length);
+        }
+        /// <summary>
         /// Methode statisch aufzurufen. Gibt entschlüsselte Datei gängiger String aus. Keyfile wird NICHT überschrieben oder sonst verändert.
         /// </summary>
         /// <param name="path"></param>
         /// <returns></returns>
         internal static string DecryptDataFromeFile(string path, int length)
         {
-            // length must equal the count returned at encryption; passing the file length instead
-            // could include leftover bytes and make Unprotect fail.
+            // At most length bytes are read; leftover bytes of an older, longer file would be read
+            // too and make Unprotect fail.
             FileStream fs2 = new FileStream(path, FileMode.Open);
             byte[] decryptedData = DecryptDataFromStream(
                 GetByteArray(), DataProtectionScope.LocalMachine,
@@ -150,10 +157,9 @@ namespace RaldeTro.Helper
             byte[] encryptedData = new byte[Length];
             if (S.CanRead)
             {
-                // A single Read may return fewer bytes than Length, and its return value is not
-                // checked.
-                S.Read(encryptedData, 0, Length);
-                decryptedData = ProtectedData.Unprotect(encryptedData, Entropy, Scope);
+                // Only the bytes that Read returned are decrypted; Length is an upper bound.
+                int read = S.Read(encryptedData, 0, Length);
+                decryptedData = ProtectedData.Unprotect(encryptedData.Take(read).ToArray(), Entropy, Scope);
             }
             else
             {
