@@ -149,8 +149,12 @@ app.Run();
             {
                 return path.Equals("users", ignoreCase) ? FindUsers(filter) : Error(400, "BadRequest", "$filter is served on users only.");
             }
+            // Below a user, paths alternate between collection and item: a user's collections
+            // are there even when empty.
+            var parts = path.Split('/');
+            var userCollection = parts.Length > 2 && parts.Length % 2 == 1 && parts[0].Equals("users", ignoreCase) && store.ContainsKey("users/" + parts[1]);
             var children = Below(path, false).Select(k => store[k].DeepClone()).ToArray();
-            if (children.Length == 0 && !store.ContainsKey(parent))
+            if (children.Length == 0 && !userCollection)
             {
                 return NotFound(path);
             }

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Identity.Client;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using RaldeTro;
+using RaldeTro.Data;
+using RaldeTro.Model;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    public class GraphServiceTests
+    {
+        [Fact]
+        public async Task FluentRequestsCarryPlannerRestoreBodies()
+        {
+            var service = Tenant.AppClient(new GraphService());
+            var task = new PlannerTask
+            {
+                planId = "plan-1",
+                title = "Restore me",
+                details = new Details
+                {
+                    description = "From the backup",
+                    checkListItems = new List<CheckListItem> { new CheckListItem { title = "First" }, new CheckListItem { title = "Second", isChecked = true } },
+                    attatchments = new List<Attachment> { new Attachment { link = "['https://files.example/plan.docx']", name = "Plan" } }
+                }
+            };
+
+            var created = JObject.Parse(await service.ApplicationClient().Url(Tenant.Graph + "planner/tasks")
+                .Post(JsonConvert.SerializeObject(new RestoreTask(task))).SendAsync());
+            var taskUrl = Tenant.Graph + "planner/tasks/" + created["id"];
+            Assert.Equal("Restore me", (string)created["title"]);
+            Assert.Equal("NoContent", await service.ApplicationClient().Url(taskUrl + "/details")
+                .Patch(JsonConvert.SerializeObject(new RestoreDetails(task.details)), withETag: true).SendAsync());
+
+            var details = JObject.Parse(await service.ApplicationClient().Url(taskUrl + "/details").Get().SendAsync());
+            Assert.Equal(new[] { "First", "Second" }, ((JObject)details["checklist"]).Properties().Select(p => (string)p.Value["title"]).OrderBy(t => t));
+            Assert.Equal("Plan", (string)details["references"]["https://files.example/plan.docx"]["alias"]);
+
+            Assert.Equal("NoContent", await service.ApplicationClient().Url(taskUrl).Delete(true).SendAsync());
+            Assert.Equal("NotFound", await service.ApplicationClient().Url(taskUrl + "/details").Get().SendAsync());
+            Assert.Equal("NotFound", await service.ApplicationClient().Url(taskUrl).Get().SendAsync());
+        }
+
+        [Fact]
+        public async Task CalendarGivesThePostedEvents()
+        {
+            var service = Tenant.AppClient(new GraphService());
+            foreach (var subject in new[] { "Standup", "Review" })
+            {
+                await service.ApplicationClient().Url(Tenant.Graph + "users/" + Tenant.Mia + "/events")
+                    .Post(JsonConvert.SerializeObject(new { subject })).SendAsync();
+            }
+
+            var events = await service.GetCalenderEvents(Tenant.Mia);
+
+            Assert.Equal(new[] { "Review", "Standup" }, events.Select(e => e.Subject).OrderBy(s => s));
+        }
+
+        [Fact]
+        public async Task UserClientWithoutSignInReportsMsalError()
+        {
+            var app = Tenant.App();
+            app.ApplicationPaths = new ApplicationPaths { MsalCacheDir = Path.GetTempPath().TrimEnd('/') };
+            var service = new GraphService();
+            service.InitAzureApp(app);
+            service.InitUserClient();
+            service.SetUserScopes(new[] { "User.Read" });
+
+            var result = await service.UserClient().Url(Tenant.Graph + "me").Get().SendAsync();
+
+            Assert.Equal("", result);
+            Assert.IsType<MsalUiRequiredException>(service.LastException);
+        }
+
+        [Fact]
+        public async Task TestServicesAnswerOrDelayTheirRequests()
+        {
+            Assert.Equal("task created", await new ErrorTestService().Url(Tenant.Graph + "planner/tasks/t-1").Get().SendAsync());
+
+            var timed = Tenant.AppClient(new TimeTestService());
+            var watch = Stopwatch.StartNew();
+            var result = await timed.Url(Tenant.Graph + "planner/plans/p-1").Get().SendAsync();
+
+            Assert.True(watch.ElapsedMilliseconds >= 1000);
+            Assert.Equal("NotFound", result);
+        }
+    }
+}
