@@ -29,12 +29,14 @@ pid=$!
 trap 'kill $pid 2>/dev/null; wait $pid 2>/dev/null || true' EXIT
 echo "stand-in log: $log"
 
+ready=no
 for i in $(seq 1 60); do
     curl -s -o /dev/null --cacert "$work/ca.crt" --resolve graph.microsoft.com:443:127.0.0.1 \
-        https://graph.microsoft.com/v1.0/ && break
-    kill -0 $pid 2>/dev/null || { cat "$log"; exit 1; }
+        https://graph.microsoft.com/v1.0/ && { ready=yes; break; }
+    kill -0 $pid 2>/dev/null || break
     sleep 1
 done
+[ $ready = yes ] || { echo "the stand-in did not answer:" >&2; cat "$log" >&2; exit 1; }
 
 { cat /etc/hosts; echo "127.0.0.1 $names"; } > "$work/hosts"
 status=0
