@@ -107,9 +107,7 @@ namespace Microsoft.Graph
 
     public enum AttachmentType
     {
-        File,
-        Item,
-        Reference
+        File
     }
 
     public class UploadSession
@@ -131,10 +129,7 @@ namespace Microsoft.Graph
         public ServiceException(Error error)
             : base(error.Code + ": " + error.Message)
         {
-            Error = error;
         }
-
-        public Error Error { get; }
     }
 
     /// <summary>
