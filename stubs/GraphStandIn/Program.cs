@@ -97,8 +97,12 @@ app.Map("/v1.0/{**path}", async (HttpContext ctx, string? path) =>
         await Write(ctx, 401, ErrorBody("InvalidAuthenticationToken", "Access token is empty or invalid."), null);
         return;
     }
+    // Only PUT takes a raw body, a file's content; the other methods take a JSON object or none.
+    var content = new MemoryStream();
+    await ctx.Request.Body.CopyToAsync(content);
+    content.Position = 0;
     JsonObject? body = null;
-    var text = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
+    var text = ctx.Request.Method == "PUT" ? "" : await new StreamReader(content).ReadToEndAsync();
     try
     {
         body = text.Trim().Length > 0 ? JsonNode.Parse(text)!.AsObject() : null;
@@ -120,7 +124,7 @@ app.Map("/v1.0/{**path}", async (HttpContext ctx, string? path) =>
     (int Status, JsonNode? Body, string? ETag) result;
     lock (store)
     {
-        result = Handle(ctx.Request.Method, string.Join("/", segments), body, ifMatch.Length > 0 ? ifMatch : null,
+        result = Handle(ctx.Request.Method, string.Join("/", segments), body, content.ToArray(), ifMatch.Length > 0 ? ifMatch : null,
             representation, ctx.Request.Query["$filter"].ToString());
     }
     await Write(ctx, result.Status, result.Body, result.ETag);
@@ -128,7 +132,7 @@ app.Map("/v1.0/{**path}", async (HttpContext ctx, string? path) =>
 
 app.Run();
 
-(int, JsonNode?, string?) Handle(string method, string path, JsonObject? body, string? ifMatch, bool representation, string filter)
+(int, JsonNode?, string?) Handle(string method, string path, JsonObject? body, byte[] content, string? ifMatch, bool representation, string filter)
 {
     var cut = path.LastIndexOf('/');
     var parent = cut < 0 ? "" : path.Substring(0, cut);
@@ -179,6 +183,10 @@ app.Run();
             item["@odata.etag"] = NewETag();
             store[path] = item;
             return (representation ? 200 : 204, representation ? item : null, (string?)item["@odata.etag"]);
+        case "PUT":
+            var file = FileItem((string?)item?["id"] ?? Guid.NewGuid().ToString(), content);
+            store[path] = file;
+            return (item == null ? 201 : 200, file, (string?)file["@odata.etag"]);
         case "DELETE":
             if (item == null)
             {
@@ -271,18 +279,21 @@ app.Run();
         });
     }
     uploads.Remove(sessionId);
-    var id = Guid.NewGuid().ToString();
-    store[upload.AttachmentsPath + "/" + id] = new JsonObject
-    {
-        ["@odata.type"] = "#microsoft.graph.fileAttachment",
-        ["id"] = id,
-        ["name"] = upload.Name,
-        ["size"] = upload.Content.Length,
-        ["contentBytes"] = Convert.ToBase64String(upload.Content),
-        ["@odata.etag"] = NewETag()
-    };
+    var attachment = FileItem(Guid.NewGuid().ToString(), upload.Content);
+    attachment["@odata.type"] = "#microsoft.graph.fileAttachment";
+    attachment["name"] = upload.Name;
+    store[upload.AttachmentsPath + "/" + attachment["id"]] = attachment;
     return (201, null);
 }
+
+// A file as the store keeps it: its size, its bytes in base64 and a new ETag.
+JsonObject FileItem(string id, byte[] content) => new JsonObject
+{
+    ["id"] = id,
+    ["size"] = content.Length,
+    ["contentBytes"] = Convert.ToBase64String(content),
+    ["@odata.etag"] = NewETag()
+};
 
 IEnumerable<string> Below(string path, bool all) => store.Keys
     .Where(k => k.StartsWith(path + "/", ignoreCase) && (all || k.IndexOf('/', path.Length + 1) < 0))

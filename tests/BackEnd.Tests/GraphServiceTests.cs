@@ -46,6 +46,13 @@ namespace BackEnd.Tests
             Assert.Equal("NoContent", await service.ApplicationClient().Url(taskUrl).Delete(true).SendAsync());
             Assert.Equal("NotFound", await service.ApplicationClient().Url(taskUrl + "/details").Get().SendAsync());
             Assert.Equal("NotFound", await service.ApplicationClient().Url(taskUrl).Get().SendAsync());
+
+            // Put sends only the given slice of the array.
+            var file = "users/" + Tenant.Anna + "/drive/root:/notes.bin:/content";
+            await service.Put(new byte[] { 1, 2, 3, 4, 5 }, 1, 3).Url(Tenant.Graph + file).ApplicationClient().SendAsync();
+            var stored = await Tenant.GetAsync(service, file);
+            Assert.Equal(3, (int)stored["size"]);
+            Assert.Equal(new byte[] { 2, 3, 4 }, Convert.FromBase64String((string)stored["contentBytes"]));
         }
 
         [Fact]
