@@ -128,10 +128,10 @@ namespace RaldeTro
                 // This can imply that there is no suitable account or interaction with the user is required i.e. invalid_grant
                 while (accounts.Any())
                 {
-                    // firstAccount is captured once before the loop; the loop only ends when
-                    // removing it empties the account list.
+                    // Removes the first account left until the list is empty.
                     await clientApp.RemoveAsync(firstAccount);
                     accounts = await clientApp.GetAccountsAsync();
+                    firstAccount = accounts.FirstOrDefault();
                 }
             }
             catch (Exception e)
@@ -240,8 +240,9 @@ namespace RaldeTro
                     {
                         throw new Exception("Fehler beim registrieren der App: " + e.Message);
                     }
-                    // The secret is added in a second request, so a failure here leaves an app
-                    // registered in Azure with no local file recording it.
+                    // The ids are written before the secret is requested, so an app whose secret
+                    // fails can still be deleted from its file.
+                    DataEncryptor.EncryptDataString(JsonConvert.SerializeObject(azureApplication), appData.AppPath);
                     var secretresult = await PostHttpContentWithTokenAsync(GraphServiceHelper.GenerateEndpoint(GRAPH_API_ENDPOINT_SECRET, new string[1] { azureApplication.ApplicationIds.Id }), CREATE_SECRET_JSON);
                     if (!string.IsNullOrEmpty(secretresult))
                     {
@@ -251,9 +252,8 @@ namespace RaldeTro
                         throw new Exception("Secret konnte nicht erstellt werden.");
                 }
 
-                // The ids and the generated secret are written only after both requests succeed;
-                // an exception in an earlier entry stops the loop and leaves later entries
-                // unregistered.
+                // The generated secret is written only after its request succeeds; an exception in
+                // an earlier entry stops the loop and leaves later entries unregistered.
                 DataEncryptor.EncryptDataString(JsonConvert.SerializeObject(azureApplication), appData.AppPath);
                 apps.Add(azureApplication.ApplicationIds.AppId);
             } //end foreach                      

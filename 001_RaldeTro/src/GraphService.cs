@@ -148,7 +148,7 @@ namespace RaldeTro
         /// <summary>
         /// Versucht interaktiv und asynchron ein Token für einen Nutzer zu erhalten
         /// </summary>
-        public async void AcquireTokenForUserInteractiveAsync(System.Windows.Window window)
+        public async Task AcquireTokenForUserInteractiveAsync(System.Windows.Window window)
         {
 
             var accounts = await _clientAppUser.GetAccountsAsync();
@@ -598,6 +598,9 @@ namespace RaldeTro
                     request.Content.Headers.Add("Content-Range", $"bytes {offset}-{(nextOffset - 1)}/{size}");
 
                     var response = await client.SendAsync(request);
+                    // The response is already read into memory, so the client and its connections
+                    // can go.
+                    client.Dispose();
                     if (!response.IsSuccessStatusCode)
                     {
                         // Reads the error body synchronously and expects an error object with code
@@ -651,10 +654,12 @@ namespace RaldeTro
 
             }
 
-            // Only bodied methods get the stored content; GET and DELETE ignore it.
+            // Only bodied methods get the stored content; GET and DELETE ignore it. A copy is sent,
+            // since sending may dispose the content and a retry sends it again.
             if (_httpMethod == HttpMethod.Post || _httpMethod == new HttpMethod("PATCH") || _httpMethod == HttpMethod.Put)
             {
-                hrm.Content = _httpContent;
+                hrm.Content = new ByteArrayContent(await _httpContent.ReadAsByteArrayAsync());
+                hrm.Content.Headers.ContentType = _httpContent.Headers.ContentType;
 
             }
             try
@@ -676,11 +681,12 @@ namespace RaldeTro
                 else if (resp.StatusCode == (System.Net.HttpStatusCode)429)
                 {
 
-                    // Waits the Retry-After delta plus one second; a 429 without a delta returns
-                    // "429" as the status text.
+                    // Waits the Retry-After delta, or the time until its date, plus one second; a
+                    // 429 without Retry-After returns "429" as the status text.
                     if (resp.Headers.RetryAfter != null)
                     {
-                        Thread.Sleep((int)resp.Headers.RetryAfter.Delta.Value.TotalMilliseconds + 1000);
+                        var wait = resp.Headers.RetryAfter.Delta ?? resp.Headers.RetryAfter.Date.Value - DateTimeOffset.UtcNow;
+                        Thread.Sleep(Math.Max(0, (int)wait.TotalMilliseconds) + 1000);
                         return await SendAsync(rec + 1);
                     }
 

@@ -49,9 +49,9 @@ namespace TelsaNex
         public static string INSTALLDIR { get; } = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\Northwind\BELSAVELSmtpViaGraphAPI";
 
         /// <summary>
-        /// Joins hour, minute, second and millisecond with no padding, so 09:05:07.042 gives
-        /// "95742". Values come from separate reads of DateTime.Now.
+        /// Joins hour, minute, second and millisecond of one read of DateTime.Now, padded, so
+        /// 09:05:07.042 gives "090507042".
         /// </summary>
-        public static string CreteJobid() => DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString() + DateTime.Now.Millisecond.ToString();
+        public static string CreteJobid() => DateTime.Now.ToString("HHmmssfff");
     }
 }

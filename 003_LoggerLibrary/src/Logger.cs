@@ -74,7 +74,7 @@ namespace LoggerLibrary
                 ea.Text = text;
                 ea.LogType = eType;
                 // Sender is always null, so handlers must rely on the event args alone.
-                OnLoggerText(null, ea);
+                OnLoggerText?.Invoke(null, ea);
             }
         }
     }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using Microsoft.Identity.Client;
 using Newtonsoft.Json;
@@ -56,6 +58,37 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public async Task ThrottledPostIsSentAgainWithItsBody()
+        {
+            var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            // Answers the first request with 429 and echoes the content type and body of the next.
+            var serve = Task.Run(async () =>
+            {
+                var first = await listener.GetContextAsync();
+                first.Response.StatusCode = 429;
+                first.Response.AddHeader("Retry-After", "0");
+                first.Response.Close();
+                var second = await listener.GetContextAsync();
+                var body = Encoding.UTF8.GetBytes(second.Request.ContentType + " " + new StreamReader(second.Request.InputStream).ReadToEnd());
+                second.Response.OutputStream.Write(body, 0, body.Length);
+                second.Response.Close();
+            });
+            var service = Tenant.AppClient(new GraphService());
+
+            var result = await service.ApplicationClient().Url("http://127.0.0.1:" + port + "/planner/tasks")
+                .Post("{\"title\":\"Again\"}").SendAsync();
+
+            listener.Stop();
+            Assert.Equal("application/json; charset=utf-8 {\"title\":\"Again\"}", result);
+        }
+
+        [Fact]
         public async Task CalendarGivesThePostedEvents()
         {
             var service = Tenant.AppClient(new GraphService());
@@ -84,6 +117,10 @@ namespace BackEnd.Tests
 
             Assert.Equal("", result);
             Assert.IsType<MsalUiRequiredException>(service.LastException);
+            // The interactive sign-in can be awaited, and its failure reaches the caller. Its WPF
+            // Window parameter is out of the tests' reach, so the call goes through reflection.
+            var signIn = Assert.IsAssignableFrom<Task>(typeof(GraphService).GetMethod("AcquireTokenForUserInteractiveAsync").Invoke(service, new object[] { null }));
+            await Assert.ThrowsAnyAsync<Exception>(() => signIn);
         }
 
         [Fact]

@@ -23,22 +23,22 @@ namespace RaldeTro.Helper
         internal static int EncryptDataString(string data, string path)
         {
 
-            // ASCII encoding turns non-ASCII characters into '?', so they do not survive a round
-            // trip.
-            byte[] Buffer = System.Text.Encoding.ASCII.GetBytes(data);
-            // OpenOrCreate does not truncate the file, so a shorter new ciphertext leaves old
-            // trailing bytes; callers must keep the returned length for decryption.
-            FileStream fs = new FileStream(path, FileMode.OpenOrCreate);
-           byte[] entropy = GetByteArray();
-            // LocalMachine scope lets any account on this computer decrypt, but no other computer
-            // can.
-            int count = EncryptDataToStream(
-                Buffer, entropy,
-                DataProtectionScope.LocalMachine,
-                fs
-            );
-            fs.Close();
-            return count;
+            byte[] Buffer = System.Text.Encoding.UTF8.GetBytes(data);
+            using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate))
+            {
+                byte[] entropy = GetByteArray();
+                // LocalMachine scope lets any account on this computer decrypt, but no other computer
+                // can.
+                int count = EncryptDataToStream(
+                    Buffer, entropy,
+                    DataProtectionScope.LocalMachine,
+                    fs
+                );
+                // Cuts off what is left of an older, longer file.
+                fs.SetLength(fs.Position);
+                fs.Close();
+                return count;
+            }
         }
         /// <summary>
         /// Decrypts the whole file.
@@ -54,16 +54,17 @@ namespace RaldeTro.Helper
         /// <returns></returns>
         internal static string DecryptDataFromeFile(string path, int length)
         {
-            // At most length bytes are read; leftover bytes of an older, longer file would be read
-            // too and make Unprotect fail.
-            FileStream fs2 = new FileStream(path, FileMode.Open);
-            byte[] decryptedData = DecryptDataFromStream(
-                GetByteArray(), DataProtectionScope.LocalMachine,
-                fs2, length
-            );
-            fs2.Close();
-            //Convert bytes to string
-            return System.Text.Encoding.ASCII.GetString(decryptedData);
+            // At most length bytes are read.
+            using (FileStream fs2 = new FileStream(path, FileMode.Open))
+            {
+                byte[] decryptedData = DecryptDataFromStream(
+                    GetByteArray(), DataProtectionScope.LocalMachine,
+                    fs2, length
+                );
+                fs2.Close();
+                //Convert bytes to string
+                return System.Text.Encoding.UTF8.GetString(decryptedData);
+            }
         }
 
         /// <summary>

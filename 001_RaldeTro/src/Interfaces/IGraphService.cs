@@ -41,7 +41,7 @@ namespace RaldeTro.Interfaces
         /// </summary>
         /// <param name="window"></param>
         /// <returns></returns>
-        void AcquireTokenForUserInteractiveAsync(Window window);
+        Task AcquireTokenForUserInteractiveAsync(Window window);
 
 
         /// <summary>

@@ -53,15 +53,13 @@ namespace RaldeTro.Model
 
         [JsonProperty(@"@odata.type")]
         public string value = "#microsoft.graph.plannerChecklistItem";
-       
+        public string orderHint;
 
-        /// <summary>
-        /// oH is accepted but not stored on the item.
-        /// </summary>
         public RestoreChecklistItem(CheckListItem cli, string oH)
         {
             isChecked = cli.isChecked;
             title = cli.title;
+            orderHint = oH;
         }
     }
 
