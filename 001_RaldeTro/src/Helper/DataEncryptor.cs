@@ -36,7 +36,6 @@ namespace RaldeTro.Helper
                 );
                 // Cuts off what is left of an older, longer file.
                 fs.SetLength(fs.Position);
-                fs.Close();
                 return count;
             }
         }
@@ -61,7 +60,6 @@ namespace RaldeTro.Helper
                     GetByteArray(), DataProtectionScope.LocalMachine,
                     fs2, length
                 );
-                fs2.Close();
                 //Convert bytes to string
                 return System.Text.Encoding.UTF8.GetString(decryptedData);
             }
