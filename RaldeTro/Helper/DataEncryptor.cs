@@ -26,7 +26,7 @@ namespace RaldeTro.Helper
             byte[] Buffer = System.Text.Encoding.UTF8.GetBytes(data);
             using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate))
             {
-                byte[] entropy = GetByteArray();
+                byte[] entropy = GetEntropy();
                 // LocalMachine scope lets any account on this computer decrypt, but no other computer
                 // can.
                 int count = EncryptDataToStream(
@@ -57,7 +57,7 @@ namespace RaldeTro.Helper
             using (FileStream fs2 = new FileStream(path, FileMode.Open))
             {
                 byte[] decryptedData = DecryptDataFromStream(
-                    GetByteArray(), DataProtectionScope.LocalMachine,
+                    GetEntropy(), DataProtectionScope.LocalMachine,
                     fs2, length
                 );
                 //Convert bytes to string
@@ -83,13 +83,9 @@ namespace RaldeTro.Helper
         /// Returns the fixed additional entropy used for encryption and decryption.
         /// </summary>
         /// <returns>The entropy bytes.</returns>
-        private static byte[] GetByteArray()
+        private static byte[] GetEntropy()
         {
-            byte[] result;
-
-            result = System.Text.Encoding.ASCII.GetBytes("ENTROPY_PLACEHOLDER");
-
-            return result;
+            return System.Text.Encoding.ASCII.GetBytes("ENTROPY_PLACEHOLDER");
         }
 
         /// <summary>
