@@ -35,10 +35,10 @@ namespace TelsaNex
             }
         }
         public static string CACHEFILE => DIRECTORY + @"\.msalcache.bin3";
-        public static string LOGPATH => @DIRECTORY + @"\logs";
-        public static string ERRDIR => @DIRECTORY + @"\err";
+        public static string LOGPATH => DIRECTORY + @"\logs";
+        public static string ERRDIR => DIRECTORY + @"\err";
 
-        public static string SENDDIR => @DIRECTORY + @"\send";
+        public static string SENDDIR => DIRECTORY + @"\send";
 
         public static string GetBuffPath(string fileName) => Path.Combine(SENDDIR,fileName);
 
