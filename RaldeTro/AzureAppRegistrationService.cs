@@ -179,11 +179,8 @@ namespace RaldeTro
         public async Task<string[]> RegisterAppinAzuerAsync(object parent)
         {
             List<string> apps = new List<string>();
-            // Created but never filled; each app is registered with its own request.
-            BatchRequestContent content = new BatchRequestContent();
 
-            AuthenticationResult authResult;
-            authResult = await LoginAsync(parent);
+            AuthenticationResult authResult = await LoginAsync(parent);
 
             foreach (var appData in _registrationDatas)
             {

@@ -154,7 +154,7 @@ namespace RaldeTro
             var accounts = await _clientAppUser.GetAccountsAsync();
             try
             {
-                var resp = await _clientAppUser.AcquireTokenInteractive(_userScopes)
+                await _clientAppUser.AcquireTokenInteractive(_userScopes)
                     .WithAccount(accounts.FirstOrDefault())
                     .WithParentActivityOrWindow(new WindowInteropHelper(window).Handle) // optional, used to center the browser on the window
                     .WithPrompt(Prompt.SelectAccount)
@@ -273,8 +273,7 @@ namespace RaldeTro
 
             // Returns only the first page of events; further pages must be fetched from the
             // returned collection page.
-            var cal = await _graphServiceClient.Users[userId].Events.Request().GetAsync();
-            return cal;
+            return await _graphServiceClient.Users[userId].Events.Request().GetAsync();
 
         }
 
@@ -378,7 +377,7 @@ namespace RaldeTro
             // afterwards, so large files can go through upload sessions.
             var attatchments = message.Attachments;
             message.Attachments = null;
-            var messageId = message.Id = await CreateMailAnyUserAsync(message, user.UserPrincipalName);
+            message.Id = await CreateMailAnyUserAsync(message, user.UserPrincipalName);
 
 
             try
@@ -544,8 +543,8 @@ namespace RaldeTro
         public async Task AddFileAttatchmentToMessageAnyUserAsync(FileAttachment fileAttachment, string messageId, string userPrincipalName)
         {
 
-            // Size must be set; Value throws on null. Sizes above int.MaxValue overflow the cast.
-            var size = (int)fileAttachment.Size.Value;
+            // Size must be set; Value throws on null.
+            var size = fileAttachment.Size.Value;
 
 
             int segmentSize = 3000000;
@@ -554,7 +553,7 @@ namespace RaldeTro
 
             // Below the 3,000,000-byte limit the attachment is posted in one request; larger files
             // use an upload session.
-            if (size < 3000000)
+            if (size < segmentSize)
             {
                 await _graphServiceClient.Users[userPrincipalName].Messages[messageId].Attachments.Request().AddAsync(fileAttachment);
             }
@@ -566,7 +565,7 @@ namespace RaldeTro
                 {
                     AttachmentType = AttachmentType.File,
                     Name = fileAttachment.Name,
-                    Size = fileAttachment.Size == null ? null : (Int64?)fileAttachment.Size
+                    Size = fileAttachment.Size
                 };
 
                 var uploadSession = await attatchmentUploadSessionBuilder.CreateUploadSession(attatchmentItem).Request().PostAsync();

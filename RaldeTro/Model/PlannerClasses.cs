@@ -296,8 +296,7 @@ namespace RaldeTro.Model
 
         //! Anhänge haben keine IDs, Aber als Objekt wird zuerst "[" abgeschnitten und dann am Anfang und Ende ' unsichtbare Anführungszeichen!
         public string AttLink { get {
-                var result = Uri.UnescapeDataString(link.TrimStart('[', '\'').TrimEnd(']', '\''));
-                return result; } set { } }
+                return Uri.UnescapeDataString(link.TrimStart('[', '\'').TrimEnd(']', '\'')); } set { } }
         /// <summary>
         /// The empty setters let two-way bindings compile while the value stays unchanged.
         /// </summary>
@@ -352,11 +351,9 @@ namespace RaldeTro.Model
                         // A new DateTimeFormatInfo is culture-invariant, so month names are always
                         // English.
                         DateTimeFormatInfo mfi = new DateTimeFormatInfo();
-                        String strMonthName = mfi.GetMonthName(Convert.ToInt32(tokens[1])).ToString();
+                        String strMonthName = mfi.GetMonthName(Convert.ToInt32(tokens[1]));
 
-                        string result = date = tokens[2] + " " + strMonthName + " " + tokens[0]+" "+tokensTimes[0]+":"+tokensTimes[1];
-
-                        return result;
+                        return tokens[2] + " " + strMonthName + " " + tokens[0]+" "+tokensTimes[0]+":"+tokensTimes[1];
                     }
                 }
 

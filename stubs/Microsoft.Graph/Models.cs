@@ -132,13 +132,6 @@ namespace Microsoft.Graph
         }
     }
 
-    /// <summary>
-    /// Only made by RegisterAppinAzuerAsync, which sends each app with its own request.
-    /// </summary>
-    public class BatchRequestContent
-    {
-    }
-
     public interface ICollectionPage<T> : IList<T>
     {
     }
